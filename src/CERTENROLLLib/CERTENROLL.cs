@@ -121,6 +121,22 @@ namespace CERTENROLLLib
         XCN_AT_SIGNATURE = 2
     }
 
+    [TypeIdentifier("728ab348-217d-11da-b2a4-000e7bbb2b09", "CERTENROLLLib.X509PrivateKeyExportFlags")]
+    public enum X509PrivateKeyExportFlags
+    {
+        XCN_NCRYPT_ALLOW_EXPORT_NONE = 0,
+        XCN_NCRYPT_ALLOW_EXPORT_FLAG = 1,
+        XCN_NCRYPT_ALLOW_PLAINTEXT_EXPORT_FLAG = 2,
+        XCN_NCRYPT_ALLOW_ARCHIVING_FLAG = 4,
+        XCN_NCRYPT_ALLOW_PLAINTEXT_ARCHIVING_FLAG = 8
+    }
+
+    [TypeIdentifier("728ab348-217d-11da-b2a4-000e7bbb2b09", "CERTENROLLLib.X500NameFlags")]
+    public enum X500NameFlags
+    {
+        XCN_CERT_NAME_STR_NONE = 0
+    }
+
     [TypeIdentifier("728ab348-217d-11da-b2a4-000e7bbb2b09", "CERTENROLLLib.AlgorithmFlags")]
     public enum AlgorithmFlags
     {
