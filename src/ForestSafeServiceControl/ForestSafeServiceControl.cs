@@ -24,6 +24,7 @@ namespace ForestSafeServiceControl
             // ObjectName holds the service's logon account; without it there is no one to grant
             // the right to.
             object svcUser = regKey.GetValue("ObjectName");
+            regKey.Close();
             if (svcUser == null)
             {
                 throw new Exception("Unable to retrieve logon user for ForestSafe service from registry");
@@ -36,20 +37,23 @@ namespace ForestSafeServiceControl
             {
                 userContextType = ContextType.Machine;
             }
-            var userPrincipal = UserPrincipal.FindByIdentity(new PrincipalContext(userContextType), svcUserAcccount);
-            // FindByIdentity returns null when the account is not in the chosen context.
-            if (userPrincipal == null)
+            using (var principalContext = new PrincipalContext(userContextType))
+            using (var userPrincipal = UserPrincipal.FindByIdentity(principalContext, svcUserAcccount))
             {
-                throw new Exception($"Could not find UserPricipal for {svcUserAcccount}"); 
-            }
-            else
-            {
-                sw.WriteLine(DateTime.Now.ToString() + $" User Principal is {svcUserAcccount}");
-            }
+                // FindByIdentity returns null when the account is not in the chosen context.
+                if (userPrincipal == null)
+                {
+                    throw new Exception($"Could not find UserPricipal for {svcUserAcccount}"); 
+                }
+                else
+                {
+                    sw.WriteLine(DateTime.Now.ToString() + $" User Principal is {svcUserAcccount}");
+                }
 
-            // The right is granted to the SID, not the account name.
-            LsaSecurityWrapper.AddAccountRights(userPrincipal.Sid,"SeServiceLogonRight");
-            sw.WriteLine(DateTime.Now.ToString() + $" Granted SeServiceLogonRight to {svcUserAcccount}");
+                // The right is granted to the SID, not the account name.
+                LsaSecurityWrapper.AddAccountRights(userPrincipal.Sid,"SeServiceLogonRight");
+                sw.WriteLine(DateTime.Now.ToString() + $" Granted SeServiceLogonRight to {svcUserAcccount}");
+            }
         }
 
 

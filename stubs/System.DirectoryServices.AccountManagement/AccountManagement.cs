@@ -13,7 +13,7 @@ namespace System.DirectoryServices.AccountManagement
         Domain = 1
     }
 
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         internal readonly ContextType contextType;
 
@@ -21,9 +21,14 @@ namespace System.DirectoryServices.AccountManagement
         {
             this.contextType = contextType;
         }
+
+        // No directory connection is held here, so there is nothing to release.
+        public void Dispose()
+        {
+        }
     }
 
-    public class UserPrincipal
+    public class UserPrincipal : IDisposable
     {
         public SecurityIdentifier Sid { get; private set; }
 
@@ -37,6 +42,11 @@ namespace System.DirectoryServices.AccountManagement
                 object sid = accounts?.GetValue(identityValue);
                 return sid == null ? null : new UserPrincipal { Sid = new SecurityIdentifier(sid.ToString()) };
             }
+        }
+
+        // No directory object is held here, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 }
