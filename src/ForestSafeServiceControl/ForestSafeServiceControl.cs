@@ -105,40 +105,39 @@ namespace ForestSafeServiceControl
 
                 LsaPolicyHandle = IntPtr.Zero;
 
-                // A null system name opens the local machine's policy. 987135 is the
-                // POLICY_ALL_ACCESS value in Access.
-                uint num = ForestSafeServiceControl.LsaSecurityWrapper.LsaOpenPolicy((LSA_UNICODE_STRING[])null, ref objectAttributes, 987135, out LsaPolicyHandle);
+                // A null system name opens the local machine's policy.
+                uint status = LsaOpenPolicy(null, ref objectAttributes, (int)Access.POLICY_ALL_ACCESS, out LsaPolicyHandle);
 
-                if (num == 0U)
+                if (status == 0U)
                 {
-                    byte[] array = new byte[sid.BinaryLength];
-                    sid.GetBinaryForm(array, 0);
+                    byte[] sidBytes = new byte[sid.BinaryLength];
+                    sid.GetBinaryForm(sidBytes, 0);
                     // LsaAddAccountRights takes a raw SID pointer, so the SID bytes are copied
                     // into unmanaged memory. That memory is freed after the call.
-                    IntPtr intPtr = Marshal.AllocHGlobal(sid.BinaryLength);
-                    Marshal.Copy(array, 0, intPtr, sid.BinaryLength);
+                    IntPtr sidPointer = Marshal.AllocHGlobal(sid.BinaryLength);
+                    Marshal.Copy(sidBytes, 0, sidPointer, sid.BinaryLength);
                     LSA_UNICODE_STRING[] rightsArr = new LSA_UNICODE_STRING[1];
-                    var lsa_unicode_string = default(LSA_UNICODE_STRING);
-                    lsa_unicode_string.Buffer = rights;
+                    var rightString = default(LSA_UNICODE_STRING);
+                    rightString.Buffer = rights;
                     // Lengths are in bytes of UTF-16, two per char. Length leaves out the
                     // terminator and MaximumLength adds it. "SeServiceLogonRight" has 19 chars,
                     // giving Length 38 and MaximumLength 40.
-                    lsa_unicode_string.Length = (ushort)(rights.Length * 2);
-                    lsa_unicode_string.MaximumLength = (ushort)(lsa_unicode_string.Length + 2);
-                    rightsArr[0] = lsa_unicode_string;
-                    num = ForestSafeServiceControl.LsaSecurityWrapper.LsaAddAccountRights(LsaPolicyHandle, intPtr, rightsArr, rightsArr.Length);
+                    rightString.Length = (ushort)(rights.Length * 2);
+                    rightString.MaximumLength = (ushort)(rightString.Length + 2);
+                    rightsArr[0] = rightString;
+                    status = LsaAddAccountRights(LsaPolicyHandle, sidPointer, rightsArr, rightsArr.Length);
                     // The handle is closed and the SID memory freed before the status is checked,
                     // so a failed add still releases both.
-                    LsaSecurityWrapper.LsaClose(LsaPolicyHandle);
-                    Marshal.FreeHGlobal(intPtr);
-                    if (num != 0U)
+                    LsaClose(LsaPolicyHandle);
+                    Marshal.FreeHGlobal(sidPointer);
+                    if (status != 0U)
                     {
-                        throw new Win32Exception("LsaAddAccountRights failed with error code: " + num.ToString());
+                        throw new Win32Exception("LsaAddAccountRights failed with error code: " + status.ToString());
                     }
                 }
                 else
                 {
-                    throw new Win32Exception("LsaOpenPolicy failed with error code: " + num.ToString());
+                    throw new Win32Exception("LsaOpenPolicy failed with error code: " + status.ToString());
                 }
             }
         }
