@@ -107,8 +107,7 @@ namespace ForestSafeDNSClientLib
                     hostFQDN = hostFQDN + "." + _FQDN;
                 }
 
-                string hostResp = _DNSLookup(hostFQDN, host);
-                return hostResp;
+                return _DNSLookup(hostFQDN, host);
             }
             catch {                 
             }
@@ -130,7 +129,7 @@ namespace ForestSafeDNSClientLib
             }
             if (hostFQDN != host)
             {
-                var resTask = Task<string>.Run(() => _ODNSLocalLookup(hostFQDN));
+                var resTask = Task.Run(() => _ODNSLocalLookup(hostFQDN));
                 if (resTask.Wait(TimeSpan.FromMilliseconds(waitTime)))
                 {
                     computerIP = resTask.Result;
@@ -145,7 +144,7 @@ namespace ForestSafeDNSClientLib
             if (computerIP == "")
             {
                 //not found by attaching domain name
-                var resTask = Task<string>.Run(() => _ODNSLocalLookup(host));
+                var resTask = Task.Run(() => _ODNSLocalLookup(host));
                 if (resTask.Wait(TimeSpan.FromMilliseconds(1000)))
                 {
                     computerIP = resTask.Result;
