@@ -5,7 +5,7 @@ using ForestSafeDNSClientLib;
 namespace SecurityExample
 {
     /// <summary>
-    /// Calls the libraries' jobs as their callers do: logon-right [local], lookup HOST [FQDN],
+    /// Calls the libraries as their callers do: logon-right [local], lookup HOST [FQDN],
     /// addresses HOST.
     /// </summary>
     static class Program
